@@ -140,6 +140,7 @@ namespace APDiagnostic
             runtimeflashpercent = 0;
             realtimebytesflashed = 0;
             totalbytestobeflashed = 0;
+            loopModelList.Clear();
             ResponseArrayStatus response = new ResponseArrayStatus();
             try
             {
@@ -181,17 +182,16 @@ namespace APDiagnostic
                         var linecnt = cmdval.Split('+');
 
                         // make bytearra to accommodate size
-                        byte[] sendDataBytes = new byte[HexStringToByteArray(linecnt[0]).Length];
+                        byte[] sendDataBytes = new byte[0];
 
                         foreach (var line in linecnt)
                         {
                             if (!line.Contains('<'))
                             {
                                 byte[] data = HexStringToByteArray(line);
-                                // Literal segments are always copied to offset 0, so a literal
-                                // after a placeholder overwrites the start of the frame instead of
-                                // being appended.
-                                Array.Copy(data, sendDataBytes, data.Length);
+                                var oldSize = sendDataBytes.Length;
+                                Array.Resize(ref sendDataBytes, oldSize + data.Length);
+                                Array.Copy(data, 0, sendDataBytes, oldSize, data.Length);
                             }
                             else
                             {
@@ -333,6 +333,7 @@ namespace APDiagnostic
                         if (loopModelList.Last().i == loopModelList.Last().maxIndex)
                         {
                             loopModelList.Remove(loopModelList.Last());
+                            loop = loopModelList.Count > 0;
                             continue;
                         }
                         else

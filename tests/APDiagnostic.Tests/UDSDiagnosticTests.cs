@@ -84,6 +84,31 @@ namespace APDiagnostic.Tests
         }
 
         [Fact]
+        public async Task SendBulkDataAfterLoopTakesLastNamedSector()
+        {
+            // A flash refused inside a loop first, so that its open loop must not carry over.
+            Assert.Equal("ECUERROR_11", await Flash("repeatstart:1,0,0,noofsectors", "send:99"));
+            dongle.SentFrames.Clear();
+
+            var result = await Flash("repeatstart:1,0,0,noofsectors", "send:3101FF00+<json_strt_addr[i],4>+<json_sector_len[i],4>", "repeatend:1",
+                "send:340044+<json_strt_addr1,4>+<json_sector_len1,4>", "sendbulkdata:0,1,36+bsc+json_sectordata,[json_sectordata,8]", "send:37");
+
+            Assert.Equal("NOERROR", result);
+            Assert.Equal(new[]
+            {
+                "3101FF000000800000000010", "3101FF000000900000000008",
+                "3400440000900000000008", "3601F0F1F2F3F4F5F6F7", "37",
+            }, dongle.SentFrames);
+        }
+
+        [Fact]
+        public async Task SendAppendsLiteralAfterPlaceholder()
+        {
+            Assert.Equal("NOERROR", await Flash("send:3101FF01+<json_strt_addr0,4>+00"));
+            Assert.Equal(new[] { "3101FF010000800000" }, dongle.SentFrames);
+        }
+
+        [Fact]
         public async Task SeedKeyDllGivesKeyOrEmpty()
         {
             var seed = new byte[] { 0x12, 0x34, 0x56, 0x78 };
