@@ -311,6 +311,10 @@ namespace APDiagnostic
                             // taking the seed; if more bytes remain than len, the copy throws.
                             Array.Copy(response.ActualDataBytes, 2, seedbytes, 0, response.ActualDataBytes.Length - 2);
                             calculatekeyResp = await LoadSeedKeyDll(SeedKeyDllPath, seedindex, seedbytes, byte.Parse(seedbytelen));
+                            if (calculatekeyResp.Length == 0)
+                            {
+                                return "exception";
+                            }
                         }
                     }
                     else if (cmd == "repeatstart")
@@ -378,7 +382,7 @@ namespace APDiagnostic
                                 foreach (var line in linecnt)
                                 {
                                     if (
-                                        line.Trim().All(char.IsDigit)
+                                        line.Trim().All(Uri.IsHexDigit)
                                         )
                                     {
                                         var oldSize = send.Length;
