@@ -162,7 +162,6 @@ namespace APDiagnostic
                 int location_index = 0;
                 bool loop = false;
                 int totalloopcount = 0;
-                var loop_start = 0;
                 for (int index = 0; index < init.Length; index++)
                 {
                     if (abort)
@@ -349,12 +348,11 @@ namespace APDiagnostic
                     else if (cmd == "sendbulkdata")
                     {
                         var array = cmdval.Split(',');
-                        var loop1 = Convert.ToInt32(array[1]);
                         var header = array[2];
                         var variable = cmdval.Substring(cmdval.IndexOf('[') + 1, cmdval.IndexOf(']') - (cmdval.IndexOf('[') + 1));
                         // The block size is given in hex inside the [..] part.
                         var varlen = Convert.ToInt32(variable.Split(',')[1].Trim(), 16);
-                        var blck = loop1;
+                        var blck = Convert.ToInt32(array[1]);
                         // Inside a loop the sector is the current loop index; otherwise it is the
                         // last sector number named explicitly in a send.
                         var snum = loop ? loopModelList.Last().i : location_index;
@@ -408,10 +406,7 @@ namespace APDiagnostic
 
                                 rng = rng + Convert.ToInt32(range);
 
-                                var sendlength = send.Length;
-                                var sendstr = ByteArrayToString(send);
-
-                                response1 = await dongleCommWin.CAN_TxRx(sendlength, sendstr);
+                                response1 = await dongleCommWin.CAN_TxRx(send.Length, ByteArrayToString(send));
                                 blck = blck + 1;
                                 if (response1?.ECUResponseStatus != "NOERROR")
                                 {
@@ -425,7 +420,7 @@ namespace APDiagnostic
                                 realtimebytesflashed = realtimebytesflashed + (uint)range;
                                 sectorBytesFlashed[snum] += (uint)range;
                             }
-                            catch (System.Exception ex)
+                            catch (System.Exception)
                             {
                                 return "exception";
                             }
@@ -439,7 +434,7 @@ namespace APDiagnostic
                 calculatekeyResp = null;
             }
 
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 return "exception";
 
@@ -483,7 +478,7 @@ namespace APDiagnostic
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
