@@ -118,7 +118,7 @@ namespace APDiagnostic
             for (int sectorNo = 0; sectorNo < sectorFlashPercent.Length; sectorNo++)
             {
                 // Unlike the overall value, this is scaled by 100, so 512 of 2048 bytes gives 25.
-                sectorFlashPercent[sectorNo] = ((float)sectorBytesFlashed[sectorNo] / (float)sectorBytesToBeFlashed[sectorNo]) * 100;
+                sectorFlashPercent[sectorNo] = ((float)sectorBytesFlashed[sectorNo] / sectorBytesToBeFlashed[sectorNo]) * 100;
             }
 
             return sectorFlashPercent;
@@ -299,21 +299,19 @@ namespace APDiagnostic
                     {
                         // Any other function name is skipped silently.
                         if (!cmdval.Contains("CalculateKeyFromSeed")) { continue; }
+                        // Expects the form CalculateKeyFromSeed[index,len].
+                        var seedvar = cmdval.Substring(cmdval.IndexOf('[') + 1, cmdval.IndexOf(']') - (cmdval.IndexOf('[') + 1));
+                        var seedindex = seedvar.Split(',')[0].Trim();
+                        var seedbytelen = seedvar.Split(',')[1];
+                        var seedbytes = new byte[int.Parse(seedbytelen)];
+                        Array.Resize(ref calculatekeyResp, seedbytes.Length);
+                        // The first two bytes of the previous response are skipped before
+                        // taking the seed; if more bytes remain than len, the copy throws.
+                        Array.Copy(response.ActualDataBytes, 2, seedbytes, 0, response.ActualDataBytes.Length - 2);
+                        calculatekeyResp = await LoadSeedKeyDll(SeedKeyDllPath, seedindex, seedbytes, byte.Parse(seedbytelen));
+                        if (calculatekeyResp.Length == 0)
                         {
-                            // Expects the form CalculateKeyFromSeed[index,len].
-                            var seedvar = cmdval.Substring(cmdval.IndexOf('[') + 1, cmdval.IndexOf(']') - (cmdval.IndexOf('[') + 1));
-                            var seedindex = seedvar.Split(',')[0].Trim();
-                            var seedbytelen = seedvar.Split(',')[1];
-                            var seedbytes = new byte[int.Parse(seedbytelen)];
-                            Array.Resize(ref calculatekeyResp, seedbytes.Length);
-                            // The first two bytes of the previous response are skipped before
-                            // taking the seed; if more bytes remain than len, the copy throws.
-                            Array.Copy(response.ActualDataBytes, 2, seedbytes, 0, response.ActualDataBytes.Length - 2);
-                            calculatekeyResp = await LoadSeedKeyDll(SeedKeyDllPath, seedindex, seedbytes, byte.Parse(seedbytelen));
-                            if (calculatekeyResp.Length == 0)
-                            {
-                                return "exception";
-                            }
+                            return "exception";
                         }
                     }
                     else if (cmd == "repeatstart")
@@ -474,7 +472,7 @@ namespace APDiagnostic
                     var miCalculateKeyFromSeed = type.GetMethod("FBCalculateKeyFromSeed");
                     if (miCalculateKeyFromSeed != null)
                     {
-                        calculatedkeyResp = ((byte[])miCalculateKeyFromSeed.Invoke(ecuCalculateSeedkeyObj, new object[] { seedIndex, seedKeyLen, seedarray }));
+                        calculatedkeyResp = (byte[])miCalculateKeyFromSeed.Invoke(ecuCalculateSeedkeyObj, new object[] { seedIndex, seedKeyLen, seedarray });
                     }
                 }
             }
