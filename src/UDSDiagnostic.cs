@@ -144,7 +144,7 @@ namespace APDiagnostic
             ResponseArrayStatus response = new ResponseArrayStatus();
             try
             {
-                string[] init = interpreterFile.Split('\n');
+                string[] scriptLines = interpreterFile.Split('\n');
                 sectorBytesToBeFlashed = new uint[noofsectors];
                 sectorBytesFlashed = new uint[noofsectors];
                 sectorFlashPercent = new float[noofsectors];
@@ -161,14 +161,14 @@ namespace APDiagnostic
                 byte[] calculatekeyResp = new byte[0];
                 int location_index = 0;
                 bool loop = false;
-                int totalloopcount = 0;
-                for (int index = 0; index < init.Length; index++)
+                int loop_offset = 0;
+                for (int index = 0; index < scriptLines.Length; index++)
                 {
                     if (abort)
                     {
                         return "Flashing Stopped";
                     }
-                    var inst = init[index].Replace("\r", string.Empty).Trim();
+                    var inst = scriptLines[index].Replace("\r", string.Empty).Trim();
                     if (inst.StartsWith("//") || inst == "")
                         continue;
 
@@ -178,26 +178,26 @@ namespace APDiagnostic
                     var cmdval = inst.Split(':')[1];
                     if (cmd == "send")
                     {
-                        var linecnt = cmdval.Split('+');
+                        var parts = cmdval.Split('+');
 
                         // make bytearra to accommodate size
                         byte[] sendDataBytes = new byte[0];
 
-                        foreach (var line in linecnt)
+                        foreach (var part in parts)
                         {
-                            if (!line.Contains('<'))
+                            if (!part.Contains('<'))
                             {
-                                byte[] data = HexStringToByteArray(line);
+                                byte[] data = HexStringToByteArray(part);
                                 var oldSize = sendDataBytes.Length;
                                 Array.Resize(ref sendDataBytes, oldSize + data.Length);
                                 Array.Copy(data, 0, sendDataBytes, oldSize, data.Length);
                             }
                             else
                             {
-                                var headend = line.IndexOf('>');
+                                var headend = part.IndexOf('>');
                                 // A placeholder has the form <name,len>, where len is the field
                                 // width in bytes.
-                                var head = line.Substring(1, headend - 1);
+                                var head = part.Substring(1, headend - 1);
                                 var cmdtype = head.Split(',')[0];
                                 var varlen = Convert.ToInt32(head.Split(',')[1]);
 
@@ -272,7 +272,7 @@ namespace APDiagnostic
                                     location_bytes = new byte[1];
                                     // The loop counter plus the repeatstart offset, truncated to
                                     // one byte.
-                                    location_bytes[0] = (byte)(loopModelList.Last().i + totalloopcount);
+                                    location_bytes[0] = (byte)(loopModelList.Last().i + loop_offset);
                                 }
                                 // Truncates or zero-pads on the right to exactly varlen bytes; a
                                 // wider padded value keeps only its leading bytes.
@@ -321,7 +321,7 @@ namespace APDiagnostic
                         // The fourth field is the loop bound, either a number or the word
                         // noofsectors; the third field is an offset added to "i".
                         var max_limit = loop_vals[3] == "noofsectors" ? noofsectors : int.Parse(loop_vals[3]);
-                        int.TryParse(loop_vals[2], out totalloopcount);
+                        int.TryParse(loop_vals[2], out loop_offset);
                         loopModelList.Add(new LoopModel { i = 0, loopId = int.Parse(loop_vals[0]), maxIndex = max_limit, loopLocation = index });
                         continue;
                     }
@@ -345,21 +345,21 @@ namespace APDiagnostic
                     }
                     else if (cmd == "sendbulkdata")
                     {
-                        var array = cmdval.Split(',');
-                        var header = array[2];
+                        var bulk_vals = cmdval.Split(',');
+                        var header = bulk_vals[2];
                         var variable = cmdval.Substring(cmdval.IndexOf('[') + 1, cmdval.IndexOf(']') - (cmdval.IndexOf('[') + 1));
                         // The block size is given in hex inside the [..] part.
                         var varlen = Convert.ToInt32(variable.Split(',')[1].Trim(), 16);
-                        var blck = Convert.ToInt32(array[1]);
+                        var blck = Convert.ToInt32(bulk_vals[1]);
                         // Inside a loop the sector is the current loop index; otherwise it is the
                         // last sector number named explicitly in a send.
                         var snum = loop ? loopModelList.Last().i : location_index;
-                        byte[] array_ptr = HexStringToByteArray(sectordata[snum].JsonData);
+                        byte[] sectorBytes = HexStringToByteArray(sectordata[snum].JsonData);
 
                         var size = Convert.ToUInt32(sectordata[snum].JsonEndAddress, 16) - Convert.ToUInt32(sectordata[snum].JsonStartAddress, 16) + 1;
-                        var rng = 0;
-                        ResponseArrayStatus response1 = null;
-                        while (rng < size)
+                        var offset = 0;
+                        ResponseArrayStatus bulkResponse = null;
+                        while (offset < size)
                         {
                             try
                             {
@@ -371,21 +371,21 @@ namespace APDiagnostic
                                 // The last block may be short; for example, size 0x1000 with 0x400
                                 // blocks gives four blocks, and size 0x1100 adds a fifth block of
                                 // 0x100.
-                                var range = Math.Min(size - rng, varlen);
+                                var range = Math.Min(size - offset, varlen);
 
-                                var linecnt = header.Split('+');
+                                var parts = header.Split('+');
                                 byte[] send = new byte[0];
-                                foreach (var line in linecnt)
+                                foreach (var part in parts)
                                 {
                                     if (
-                                        line.Trim().All(Uri.IsHexDigit)
+                                        part.Trim().All(Uri.IsHexDigit)
                                         )
                                     {
                                         var oldSize = send.Length;
-                                        Array.Resize(ref send, (send.Length + (line.Length / 2)));
-                                        Array.Copy(HexStringToByteArray(line), 0, send, oldSize, line.Length / 2);
+                                        Array.Resize(ref send, (send.Length + (part.Length / 2)));
+                                        Array.Copy(HexStringToByteArray(part), 0, send, oldSize, part.Length / 2);
                                     }
-                                    else if (line.Contains("bsc"))
+                                    else if (part.Contains("bsc"))
                                     {
                                         var oldSize = send.Length;
                                         Array.Resize(ref send, (send.Length + 1));
@@ -393,22 +393,22 @@ namespace APDiagnostic
                                         // the script and wraps modulo 256.
                                         send[oldSize] = (byte)(blck & 0xff);
                                     }
-                                    else if (line.Contains("json_sectordata"))
+                                    else if (part.Contains("json_sectordata"))
                                     {
                                         var oldSize = send.Length;
                                         var t = Convert.ToInt32(range);
                                         Array.Resize(ref send, (send.Length + t));
-                                        Array.Copy(array_ptr, rng, send, oldSize, t);
+                                        Array.Copy(sectorBytes, offset, send, oldSize, t);
                                     }
                                 }
 
-                                rng = rng + Convert.ToInt32(range);
+                                offset = offset + Convert.ToInt32(range);
 
-                                response1 = await dongleCommWin.CAN_TxRx(send.Length, ByteArrayToString(send));
+                                bulkResponse = await dongleCommWin.CAN_TxRx(send.Length, ByteArrayToString(send));
                                 blck = blck + 1;
-                                if (response1?.ECUResponseStatus != "NOERROR")
+                                if (bulkResponse?.ECUResponseStatus != "NOERROR")
                                 {
-                                    return response1.ECUResponseStatus;
+                                    return bulkResponse.ECUResponseStatus;
                                 }
                                 if (abort)
                                 {
@@ -424,11 +424,11 @@ namespace APDiagnostic
                             }
                         }
 
-                        array_ptr = null;
+                        sectorBytes = null;
                         header = null;
                     }
                 }
-                init = null;
+                scriptLines = null;
                 calculatekeyResp = null;
             }
 
@@ -464,8 +464,8 @@ namespace APDiagnostic
             {
                 // Expects type ECUSeedkey.ECUCalculateSeedkey with FBCalculateKeyFromSeed(string,
                 // byte, byte[]). Any failure gives an empty key.
-                var fileasby = Assembly.LoadFrom(path);
-                var type = fileasby.GetType(string.Format("{0}.{1}", "ECUSeedkey", "ECUCalculateSeedkey"));
+                var assembly = Assembly.LoadFrom(path);
+                var type = assembly.GetType(string.Format("{0}.{1}", "ECUSeedkey", "ECUCalculateSeedkey"));
                 if (type != null)
                 {
                     object ecuCalculateSeedkeyObj = Activator.CreateInstance(type);
